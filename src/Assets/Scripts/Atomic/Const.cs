@@ -1,0 +1,78 @@
+using Model;
+
+public enum EliminateDirection
+{
+	ED_UP = 1,
+	ED_DOWN,
+	ED_LEFT,
+	ED_RIGHT,
+	ED_HOR,
+	ED_VER,
+};
+
+public enum EliminateType
+{
+	ET_NORMAL,
+	ET_CROSS,
+	ET_COLOR,
+};
+
+public enum BlockAnimation
+{
+	BA_NORMAL,
+	BA_CLOSE,
+	BA_DOWN,
+	BA_DEAD,
+	BA_CLICK,
+	BA_JUMP,
+	BA_WAKEN,
+	BA_NORMAL_RAND_1,
+	BA_NORMAL_RAND_2,
+};
+
+public enum BlockType {
+	BT_EMPTY,
+	BT_BLOCK_BLUE,
+	BT_BLOCK_GREEN,
+	BT_BLOCK_LIGHTBLUE,
+	BT_BLOCK_PURPLE,
+	BT_BLOCK_RED,
+	BT_BLOCK_YELLOW,
+	BT_BLOCK_INVALID,
+	BT_BLOCK_SPECIAL = 10,
+	BT_BLOCK_BOOM = 20,
+	BT_BLOCK_CROSS_H = 30,
+	BT_BLOCK_CROSS_V = 40,
+	BT_BLOCK_COLOR = 50,
+    BT_BLOCK_PROP = 80,
+	BT_BLOCK_FLOWER = 81,
+	BT_BLOCK_RAINBOW = 82,
+};
+
+public enum SpecialBlockType {
+	SBT_NORMAL,
+	SBT_CROSS_H,
+	SBT_CROSS_V,
+	SBT_CROSS,
+	SBT_COLOR,
+	SBT_BOOM_FIRST_3,
+	SBT_BOOM_SECOND_3,
+	SBT_BOOM_FIRST_5,
+	SBT_BOOM_SECOND_5
+};
+
+public enum BoxAnimation {
+	BA_NORMAL,
+	BA_OPEN,
+	BA_OPENED,
+	BA_CLICK,
+	BA_STAND,
+	BA_REMOVE,
+	BA_MOVETOCENTER
+};
+
+public enum NewbieType {
+	NT_ONESTEP = 1,
+	NT_OPENBOX,
+	NT_MOVEBLOCK
+};
