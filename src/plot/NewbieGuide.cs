@@ -3,12 +3,6 @@ using LuaInterface;
 using System.Collections.Generic;
 using LuaFramework;
 
-enum NewbieType{
-    NT_ONESTEP,
-    NT_MOVEBLOCK,
-    NT_OPENBOX
-}
-
 class NewbieGuide
 {
     private LuaManager  _luaMgr;

@@ -146,6 +146,7 @@ public class TripleGameUI : MonoBehaviour {
 		_powerBarMask.GetComponent<SpriteRenderer> ().material.shader = Shader.Find ("mask");
 		_powerBarMaxWidth = _powerBar.sizeDelta.x;
 		_rainBowIcon = transform.FindChild ("Rainbow").GetComponent<Image> ();
+		_boxLayer = transform.FindChild ("Box");
 	}
 
 	// 播放事件提示
@@ -190,7 +191,7 @@ public class TripleGameUI : MonoBehaviour {
 	{
 		_btnBack.enabled = isEnabled;
 		_btnStamina.enabled = isEnabled;
-		transform.FindChild ("Bottom/Back").GetComponent<BtnClickEffect>().enabled = isEnabled;
+		transform.FindChild ("BottomLeft/Back").GetComponent<BtnClickEffect>().enabled = isEnabled;
 	}
 
 	public void RefreshGold() {

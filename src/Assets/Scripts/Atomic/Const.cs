@@ -1,5 +1,3 @@
-using Model;
-
 public enum EliminateDirection
 {
 	ED_UP = 1,
@@ -45,6 +43,7 @@ public enum BlockType {
 	BT_BLOCK_CROSS_V = 40,
 	BT_BLOCK_COLOR = 50,
     BT_BLOCK_PROP = 80,
+	BT_BLOCK_EGG = 80,
 	BT_BLOCK_FLOWER = 81,
 	BT_BLOCK_RAINBOW = 82,
 };

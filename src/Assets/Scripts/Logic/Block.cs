@@ -60,7 +60,7 @@ public class Block : MonoBehaviour {
 		get{ return _meshModel; }
 	}
 
-	public void SetSpecialBlockEffect(SpecialBlockType specialType, float delay, bool isChangeEffect = false){
+	public void SetSpecialBlockEffect(SpecialBlockType specialType, float delay = 0f, bool isChangeEffect = false){
 		DOTween.Sequence ().SetDelay (delay).OnComplete (() => {
 			switch (specialType) {
 			case SpecialBlockType.SBT_BOOM_FIRST_3:
@@ -499,7 +499,7 @@ public class Block : MonoBehaviour {
 		return addDelay;
 	}
 
-	public void SetColorEliminatePosList(Vector2 pos, float delay){
+	public void SetColorEliminatePosList(Vector2 pos, float delay = 0f){
 
 		if (specialType != SpecialBlockType.SBT_COLOR || colorEliminatePosList.ContainsKey (pos)) {
 			return;

@@ -1,0 +1,7 @@
+local M = {}
+
+function M.debug(msg)
+    print("[lua] " .. msg)
+end
+
+return M
