@@ -1,0 +1,16 @@
+using UnityEngine;
+using Xunit;
+
+public class StartTests
+{
+	[Fact]
+	public void LogoLoadsTheMainSceneAfterOneSecond() {
+		Play.Start();
+		EngineHost.LoadScene("logo");
+		EngineHost.Run(0.9f);
+		Assert.Null(GameObject.Find("HomeSpace"));
+		EngineHost.Run(0.2f);
+		Assert.NotNull(GameObject.Find("HomeSpace/TripleGame(Clone)/BlockBoard"));
+		Assert.Null(GameObject.Find("Logo"));
+	}
+}
