@@ -28,6 +28,8 @@ public class BoxTests
 		}
 		Assert.True(shot);
 		Assert.True(monster.GetComponent<Animation>().IsPlaying("aida"));
+		Play.RunUntil(() => logic.enableToTouch && !logic.ForbiddenInput, 10f);
+		EngineHost.Run(3f);
 		Transform mask = monster.FindChild("BloodBar/mask");
 		Assert.Equal(0.032f + 0.2168f * logic._totalScore / logic.nextBoxScore, mask.localPosition.x, 4);
 		Assert.True(logic._totalScore >= 300);
@@ -42,12 +44,12 @@ public class BoxTests
 		MainScene.Drag(4, 9, "right");
 		EngineHost.Run(1.5f);
 		Assert.True(monster.GetComponent<Animation>().IsPlaying("dead"));
-		EngineHost.Run(2f);
+		Transform box = GameObject.Find("HomeSpace/TripleGame(Clone)/BlockBoard/xiang-1").transform;
+		Assert.True(Play.RunUntil(() => logic.enableToTouch, 15f));
+		Assert.Equal(3f, box.localScale.x, 3);
 		Assert.Equal(System.Convert.ToInt32(MainScene.Player()["game_score"]) - 3000, logic._totalScore);
 		Assert.True(monster == null);
 		Assert.NotNull(Monster());
-		Transform box = GameObject.Find("HomeSpace/TripleGame(Clone)/BlockBoard/xiang-1").transform;
-		Assert.Equal(3f, box.localScale.x, 3);
 		Assert.True(MainScene.ClickBox());
 		Assert.True(box.GetComponent<Animation>().IsPlaying("open"));
 		EngineHost.Run(4f);

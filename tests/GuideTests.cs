@@ -26,11 +26,11 @@ public class GuideTests
 		Assert.Equal(49, Convert.ToInt32(MainScene.Player()["stamina"]));
 
 		MainScene.Drag(4, 7, "right");
-		EngineHost.Run(6f);
+		Assert.True(Play.RunUntil(() => GameObject.Find("HomeSpace/TripleGame(Clone)/BlockBoard/xiang-1") != null && logic.enableToTouch, 15f));
 		Assert.Equal(3, Step());
 		Assert.Equal(0, logic._totalScore);
 		Assert.True(MainScene.ClickBox());
-		EngineHost.Run(4f);
+		EngineHost.Run(2f);
 		Assert.False((bool)MainScene.Player()["newbee"]);
 		Assert.Null(GameObject.Find("HomeSpace/TripleGame(Clone)/BlockBoard/xiang-1"));
 		Assert.Empty(Play.Errors);

@@ -14,6 +14,7 @@ public static class Play
 
 	public static Logic Start(params string[] player) {
 		EngineHost.Reset();
+		UnityEngine.Random.InitState(7);
 		AppFacade.Instance.RemoveManager("LuaManager");
 		Errors.Clear();
 		Log.Clear();
@@ -25,6 +26,13 @@ public static class Play
 		EngineHost.LoadScene("logo");
 		EngineHost.Run(4f);
 		return Logic.Instance;
+	}
+
+	public static bool RunUntil(System.Func<bool> done, float seconds) {
+		for (float t = 0f; t < seconds && !done(); t += EngineHost.FrameTime) {
+			EngineHost.Frame();
+		}
+		return done();
 	}
 
 	public static object Lua(string module, string field) {
