@@ -54,8 +54,9 @@ public class BoxTests
 		Assert.True(box.GetComponent<Animation>().IsPlaying("open"));
 		EngineHost.Run(4f);
 		Assert.True(box == null);
-		Assert.Equal(6000, System.Convert.ToInt32(MainScene.Player()["gold"]));
-		Assert.StartsWith("gold 6,000", MainScene.HudLine());
+		int gold = System.Convert.ToInt32(MainScene.Player()["gold"]);
+		Assert.Equal(1000 + (System.Convert.ToInt32(MainScene.Player()["game_score"]) - 2900) + 5000, gold);
+		Assert.StartsWith("gold " + ixteria.FormatMoney.convert(gold), MainScene.HudLine());
 		Assert.False(logic.ForbiddenInput);
 		Assert.True(MainScene.Drag(4, 8, "above"));
 		Assert.Empty(Play.Errors);

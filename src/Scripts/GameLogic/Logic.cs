@@ -1206,6 +1206,7 @@ public class Logic : MonoBehaviour {
 
                     int score = (int)(_baseScore * GetComboRatio(_combo));
                     _scorePerStep += score;       
+                    _goldPerStep += (int)(_baseGold * GetComboRatio(_combo));
                     
                     if(!_newbieGuide.CheckGuideStatus())
                     {
