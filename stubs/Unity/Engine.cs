@@ -107,28 +107,18 @@ namespace UnityEngine
 	public sealed class Animation : Behaviour
 	{
 		string _playing;
-		List<string> _queue = new List<string>();
 
-		public void Play(string animation) {
-			_playing = animation;
-			_queue.Clear();
-		}
+		public void Play(string animation) { _playing = animation; }
 
+		// clips have no length here: a queued clip starts only when nothing plays
 		public void PlayQueued(string animation) {
 			if (_playing == null) {
 				_playing = animation;
-			} else {
-				_queue.Add(animation);
 			}
 		}
 
-		public void Stop() {
-			_playing = null;
-			_queue.Clear();
-		}
-
+		public void Stop() { _playing = null; }
 		public bool IsPlaying(string name) { return _playing == name; }
-		public bool IsQueued(string name) { return _queue.Contains(name); }
 	}
 
 	public class Camera : Behaviour
