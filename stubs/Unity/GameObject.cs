@@ -89,7 +89,7 @@ namespace UnityEngine
 		public static GameObject Find(string name) {
 			string[] path = name.TrimStart('/').Split('/');
 			foreach (GameObject root in EngineHost.Roots()) {
-				GameObject found = path.Length == 1 ? FindActive(root, name) : (root.name == path[0] ? FindPath(root, path) : null);
+				GameObject found = path.Length == 1 ? FindActive(root, go => go.name == name) : (root.name == path[0] ? FindPath(root, path) : null);
 				if (found != null) {
 					return found;
 				}
@@ -105,25 +105,9 @@ namespace UnityEngine
 			return go != null && go.activeInHierarchy ? go : null;
 		}
 
-		static GameObject FindActive(GameObject go, string name) {
-			if (!go._active) {
-				return null;
-			}
-			if (go.name == name) {
-				return go;
-			}
-			for (int i = 0; i < go.transform.childCount; i++) {
-				GameObject found = FindActive(go.transform.GetChild(i).gameObject, name);
-				if (found != null) {
-					return found;
-				}
-			}
-			return null;
-		}
-
 		public static GameObject FindGameObjectWithTag(string tag) {
 			foreach (GameObject root in EngineHost.Roots()) {
-				GameObject found = FindTag(root, tag);
+				GameObject found = FindActive(root, go => go.tag == tag);
 				if (found != null) {
 					return found;
 				}
@@ -131,15 +115,15 @@ namespace UnityEngine
 			return null;
 		}
 
-		static GameObject FindTag(GameObject go, string tag) {
+		static GameObject FindActive(GameObject go, Predicate<GameObject> match) {
 			if (!go._active) {
 				return null;
 			}
-			if (go.tag == tag) {
+			if (match(go)) {
 				return go;
 			}
 			for (int i = 0; i < go.transform.childCount; i++) {
-				GameObject found = FindTag(go.transform.GetChild(i).gameObject, tag);
+				GameObject found = FindActive(go.transform.GetChild(i).gameObject, match);
 				if (found != null) {
 					return found;
 				}
