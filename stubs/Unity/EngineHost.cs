@@ -30,6 +30,7 @@ namespace UnityEngine
 		static List<Invocation> _invokes = new List<Invocation>();
 		static List<KeyValuePair<float, Object>> _destroys = new List<KeyValuePair<float, Object>>();
 		static Dictionary<string, Action> _scenes = new Dictionary<string, Action>();
+		static Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
 
 		public static void RegisterScene(string name, Action build) { _scenes[name] = build; }
 		public static void RegisterAsset(string path, Func<Object> build) { Resources._builders[path] = build; }
@@ -161,7 +162,11 @@ namespace UnityEngine
 		}
 
 		static void Send(MonoBehaviour b, string message) {
-			MethodInfo method = b.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+			MethodInfo method;
+			string key = b.GetType().FullName + "." + message;
+			if (!_methods.TryGetValue(key, out method)) {
+				method = _methods[key] = b.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+			}
 			if (method == null) {
 				return;
 			}
