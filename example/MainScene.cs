@@ -132,7 +132,8 @@ public static class MainScene
 	}
 
 	public static Block BlockAt(int x, int y) {
-		Transform block = GameObject.Find("HomeSpace/TripleGame(Clone)/BlockBoard").transform.FindChild("Block_" + (x * 10 + y));
+		GameObject board = GameObject.Find("HomeSpace/TripleGame(Clone)/BlockBoard");
+		Transform block = board != null ? board.transform.FindChild("Block_" + (x * 10 + y)) : null;
 		return block != null ? block.GetComponent<Block>() : null;
 	}
 
@@ -154,7 +155,11 @@ public static class MainScene
 	}
 
 	public static bool ClickBox() {
-		Transform board = GameObject.Find("HomeSpace/TripleGame(Clone)/BlockBoard").transform;
+		GameObject game = GameObject.Find("HomeSpace/TripleGame(Clone)/BlockBoard");
+		if (game == null) {
+			return false;
+		}
+		Transform board = game.transform;
 		Transform box = null;
 		for (int i = 0; i < board.childCount; i++) {
 			Transform child = board.GetChild(i);

@@ -16,12 +16,12 @@ public static class Program
 		while ((line = Console.ReadLine()) != null) {
 			string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			float seconds = 3f;
-			if (words.Length == 3) {
-				if (!MainScene.Drag(int.Parse(words[0]), int.Parse(words[1]), words[2])) {
+			int x, y;
+			if (words.Length == 3 && int.TryParse(words[0], out x) && int.TryParse(words[1], out y) && Array.IndexOf(new string[] { "left", "right", "above", "below" }, words[2]) >= 0) {
+				if (!MainScene.Drag(x, y, words[2])) {
 					Console.WriteLine("no block there");
 				}
-			} else if (words.Length == 2 && words[0] == "wait") {
-				seconds = float.Parse(words[1]);
+			} else if (words.Length == 2 && words[0] == "wait" && float.TryParse(words[1], out seconds)) {
 			} else if (words.Length == 1 && words[0] == "box") {
 				if (!MainScene.ClickBox()) {
 					Console.WriteLine("no box");

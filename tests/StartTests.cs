@@ -13,4 +13,14 @@ public class StartTests
 		Assert.NotNull(GameObject.Find("HomeSpace/TripleGame(Clone)/BlockBoard"));
 		Assert.Null(GameObject.Find("Logo"));
 	}
+
+	[Fact]
+	public void WhileTheGameIsHiddenAMoveAndABoxFindNothingUntilReturn() {
+		Play.Start("newbee=false");
+		MainScene.Press("back");
+		Assert.False(MainScene.Drag(3, 2, "below"));
+		Assert.False(MainScene.ClickBox());
+		MainScene.Return();
+		Assert.True(MainScene.Drag(3, 2, "below"));
+	}
 }
