@@ -131,9 +131,14 @@ public static class MainScene
 		}
 	}
 
-	public static Block BlockAt(int x, int y) {
+	static Transform Board() {
 		GameObject board = GameObject.Find("HomeSpace/TripleGame(Clone)/BlockBoard");
-		Transform block = board != null ? board.transform.FindChild("Block_" + (x * 10 + y)) : null;
+		return board != null ? board.transform : null;
+	}
+
+	public static Block BlockAt(int x, int y) {
+		Transform board = Board();
+		Transform block = board != null ? board.FindChild("Block_" + (x * 10 + y)) : null;
 		return block != null ? block.GetComponent<Block>() : null;
 	}
 
@@ -155,11 +160,10 @@ public static class MainScene
 	}
 
 	public static bool ClickBox() {
-		GameObject game = GameObject.Find("HomeSpace/TripleGame(Clone)/BlockBoard");
-		if (game == null) {
+		Transform board = Board();
+		if (board == null) {
 			return false;
 		}
-		Transform board = game.transform;
 		Transform box = null;
 		for (int i = 0; i < board.childCount; i++) {
 			Transform child = board.GetChild(i);
