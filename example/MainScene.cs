@@ -40,10 +40,12 @@ public static class MainScene
 	}
 
 	static GameObject Node(string path, GameObject parent, params Type[] components) {
-		foreach (string name in path.Split('/')) {
-			Transform child = parent != null ? parent.transform.FindChild(name) : null;
+		string[] names = path.Split('/');
+		for (int i = 0; i < names.Length; i++) {
+			Transform child = parent != null ? parent.transform.FindChild(names[i]) : null;
 			if (child == null) {
-				GameObject go = new GameObject(name, parent != null && parent.transform is RectTransform ? components.Append(typeof(RectTransform)).ToArray() : components);
+				Type[] own = i == names.Length - 1 ? components : new Type[0];
+				GameObject go = new GameObject(names[i], parent != null && parent.transform is RectTransform ? own.Append(typeof(RectTransform)).ToArray() : own);
 				go.transform.SetParent(parent != null ? parent.transform : null, false);
 				parent = go;
 			} else {

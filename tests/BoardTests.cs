@@ -172,6 +172,14 @@ public class BoardTests
 	}
 
 	[Fact]
+	public void ALineOnTheStartBoardClearsWithoutTakingStamina() {
+		Play.Start("newbee=false", Board(Move, "31=1"));
+		Assert.True(StepDone());
+		Assert.Equal("11 21 31", Cleared()[0]);
+		Assert.Equal(50, Convert.ToInt32(MainScene.Player()["stamina"]));
+	}
+
+	[Fact]
 	public void ADeadBoardIsShuffledAndAnIdleBoardHintsAfterEightSeconds() {
 		Play.Start("newbee=false", Play.Board(Dead));
 		string shuffled = Play.Log.First(l => l.StartsWith("重置"));

@@ -71,6 +71,9 @@ public class HudTests
 		Assert.Equal(home, MainScene.TripleGame.transform.localPosition);
 		lua.ForbidTripleGame(Msg("isForbid = true"));
 		Assert.False(Move());
+		MainScene.Press("shop");
+		Assert.True(MainScene.TripleGame.activeSelf);
+		Assert.Null(Play.Lua("ui.shop", "active"));
 		lua.ForbidTripleGame(Msg("isForbid = false"));
 		Assert.True(Move());
 		lua.BackToCity(Msg(""));

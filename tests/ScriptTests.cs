@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using LuaInterface;
 using UnityEngine;
@@ -24,7 +25,10 @@ public class ScriptTests
 	public void EffectsAreMadeShownHiddenRemoved() {
 		Fresh();
 		AnimationContrller effects = new GameObject("model", typeof(Animation), typeof(AnimationContrller)).GetComponent<AnimationContrller>();
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		effects.createFBXEffect("effects/star|0.5,1,0|1");
+		CultureInfo.CurrentCulture = culture;
 		effects.createFBXEffect("effects/ring|0,0,0|2");
 		Transform star = effects.transform.GetChild(0);
 		Transform ring = effects.transform.GetChild(1);
@@ -70,8 +74,8 @@ public class ScriptTests
 		Screen.width = 852;
 		EngineHost.Run(0.1f);
 		Screen.width = 640;
-		Assert.Equal(110f, ((RectTransform)list.transform).sizeDelta.y);
-		Assert.Equal(110f, stretch.element.minHeight);
+		Assert.Equal(100f, ((RectTransform)list.transform).sizeDelta.y);
+		Assert.Equal(100f, stretch.element.minHeight);
 		Assert.Equal(new Vector2(0.7f, 0.7f), (Vector2)page.transform.localScale);
 	}
 

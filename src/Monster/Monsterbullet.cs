@@ -94,7 +94,6 @@ public class  Monsterbullet : MonoBehaviour {
         } else if ( b.x<0 && b.z > 0) {
             angle = 0;
         }
-        angle = 0;
         float a1 = (Mathf.Atan(b.x/b.z))*180/Mathf.PI+angle;
         return a1;
 

@@ -57,7 +57,7 @@ public class  Plot : MonoBehaviour {
 
         _prey.transform.SetParent(_blockBoard.transform);
         _prey.transform.localPosition = new Vector3(1.013f, 3.03f, -0.073f);
-        _prey.transform.localRotation = new Quaternion(0, 0, 0, 0);
+        _prey.transform.localRotation = Quaternion.identity;
         _prey.transform.localScale = new Vector3(0.85f, 0.85f, 0.85f);
         _prey.transform.GetComponent<Animation>().Play("stand");
 

@@ -250,14 +250,14 @@ public class TripleGameUI : MonoBehaviour {
 		_boxLayer.gameObject.SetActive (value);
 	}
 	
-	private void BackToCity()
+	private bool BackToCity()
 	{
 		if (_logic.ForbiddenInput) {
-			return;
+			return false;
 		}
 		
 		if (!_logic.enableToTouch) {
-			return;
+			return false;
 		}
 		
 		_logic.HideGame ();
@@ -265,11 +265,14 @@ public class TripleGameUI : MonoBehaviour {
 		LuaTable lt = _luaMgr.CallFunction ("require", "ui.sceneManager") [0] as LuaTable;
 		LuaFunction toMainUI = lt ["TripleToIsland"] as LuaFunction;
 		toMainUI.Call ();
+		return true;
 	}
 
 	private void BackToCityAndShowShop()
 	{
-		BackToCity ();
+		if (!BackToCity ()) {
+			return;
+		}
 
 		LuaTable lt = _luaMgr.CallFunction ("require", "ui.shop") [0] as LuaTable;
 		LuaFunction setActiveFunc = lt ["SetActive"] as LuaFunction;

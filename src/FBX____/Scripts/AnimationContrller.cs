@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class AnimationContrller : MonoBehaviour {
 
@@ -21,9 +22,9 @@ public class AnimationContrller : MonoBehaviour {
 		string[] persons = fileInfo.Split('|');
 		string scFileName = persons[0];
 		string[] point = persons[1].Split(',');
-		float point_x = float.Parse ( point[0]);
-		float point_y = float.Parse ( point[1]);
-		float point_z = float.Parse ( point[2]);
+		float point_x = float.Parse ( point[0], CultureInfo.InvariantCulture);
+		float point_y = float.Parse ( point[1], CultureInfo.InvariantCulture);
+		float point_z = float.Parse ( point[2], CultureInfo.InvariantCulture);
 		int unique_id =  int.Parse (  persons[2] );
 
 		EffectObject eo = new EffectObject();

@@ -2293,7 +2293,7 @@ public class Logic : MonoBehaviour {
             for(int j = 0; j < 8; j++) {
                 BlockType type = _blockTypeMatrix[i, j];
                 SpecialBlockType spType = SpecialBlockType.SBT_NORMAL;
-                Block block = _blocksSheet[i + 1 + (j + 1) * 10];
+                Block block = GetBlockWithPos(j + 1, i + 1);
                 if(block != null)
                 {
                     spType = block.specialType;
@@ -2454,9 +2454,11 @@ public class Logic : MonoBehaviour {
         object[] stambarObj = _luaMgr.CallFunction("require", new object[]{"ui.playerInfoUi"}) ;
         LuaTable stambar = stambarObj[0] as LuaTable;
         LuaFunction stambarFunc = stambar["addStamina"] as LuaFunction;
-        stambarFunc.Call(-1);
-        _curPower = Convert.ToInt32(_playerInfo["stamina"]);
-        _curPower -= 1;
+        if(_reducePower)
+        {
+            stambarFunc.Call(-1);
+            _curPower = Convert.ToInt32(_playerInfo["stamina"]);
+        }
 
         LuaFunction moneyFunc = stambar["addGold"] as LuaFunction;
         moneyFunc.Call(_goldPerStep);

@@ -14,14 +14,16 @@ public class VerticalStretchElement : MonoBehaviour {
 		RectTransform rect = this.gameObject.GetComponent<RectTransform>();
 		float height = 0;
 		int num = this.gameObject.transform.childCount;
+		int active = 0;
 		for (int i=0; i<num; i++) {
 			Transform child = this.gameObject.transform.GetChild(i);
 			if(child.gameObject.activeSelf == true) {
 				RectTransform re = child.GetComponent<RectTransform>();
 				height += re.sizeDelta.y;
+				active++;
 			}
 		}
-		height += (spacing*num);
+		height += (spacing*active);
 		rect.sizeDelta = new Vector2(rect.sizeDelta.x,height);
 		element.minHeight = height;
 	}

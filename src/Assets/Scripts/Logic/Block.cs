@@ -177,6 +177,7 @@ public class Block : MonoBehaviour {
 			_newbieEffectPrefab.transform.localScale = new Vector3 (0.2f, 0.2f, 0.2f);
 			Sequence animation = DOTween.Sequence ();
 			animation.SetLoops (-1);
+			animation.SetTarget (_newbieEffectPrefab);
 			animation.AppendCallback (() => {
 				if(_newbieEffectPrefab != null && _newbieEffectPrefab.activeSelf){
 					Sequence sequence = DOTween.Sequence ();
@@ -195,6 +196,7 @@ public class Block : MonoBehaviour {
 			_newbieSelectPrefab.transform.localPosition = new Vector3 (0f, 0.05f, 0f);
 			Sequence animation = DOTween.Sequence ();
 			animation.SetLoops (-1);
+			animation.SetTarget (_newbieSelectPrefab);
 			animation.AppendCallback (() => {
 				if(_newbieSelectPrefab != null && _newbieSelectPrefab.activeSelf){
 					Sequence sequence = DOTween.Sequence ();
@@ -216,6 +218,7 @@ public class Block : MonoBehaviour {
 
 			Sequence animation = DOTween.Sequence ();
 			animation.SetLoops (-1);
+			animation.SetTarget (_newbieEffectPrefab);
 			animation.AppendInterval (2f);
 			animation.AppendCallback (() => {
 				if(_newbieEffectPrefab != null && _newbieEffectPrefab.activeSelf){
@@ -236,11 +239,13 @@ public class Block : MonoBehaviour {
 
 	public void StopNewbieEffect(){
 		if (_newbieEffectPrefab != null) {
+			DOTween.Kill (_newbieEffectPrefab);
 			_newbieEffectPrefab.SetActive (false);
 			Destroy (_newbieEffectPrefab);
 			_newbieEffectPrefab = null;
 		}
 		if (_newbieSelectPrefab != null) {
+			DOTween.Kill (_newbieSelectPrefab);
 			_newbieSelectPrefab.SetActive (false);
 			Destroy (_newbieSelectPrefab);
 			_newbieSelectPrefab = null;
