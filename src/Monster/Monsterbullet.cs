@@ -43,7 +43,7 @@ public class  Monsterbullet : MonoBehaviour {
         if (s_shootTimes > 3){
             s_shootTimes = 0;
         }
-        float time = Vector3.Distance(this.transform.position, move_to_pos) / 1.8f;
+        float time = Vector3.Distance(this.transform.position, move_to_pos) / speed;
         Sequence seq = DOTween.Sequence();
         seq.Insert(0, this.transform.DOMove(move_to_pos, time));
         seq.AppendCallback(() => {

@@ -231,7 +231,7 @@ public class TripleGameUI : MonoBehaviour {
 		if (endBarX > _powerBarMaxWidth)
 			endBarX = _powerBarMaxWidth;
 		_powerBarMask.DOLocalMoveX (_powerBar.localPosition.x + endBarX, 1);
-		_powerText.text = power.ToString () + "/50";
+		_powerText.text = power.ToString () + "/" + maxPower;
 	}
 
 	public void AdjustUI()

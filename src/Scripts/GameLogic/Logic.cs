@@ -51,10 +51,10 @@ public class Logic : MonoBehaviour {
                 Debug.Log("typeRange value is dangerous, should not be less than 4");
                 value = 4;
             }
-            else if(value > 7)
+            else if(value > (int)BlockType.BT_BLOCK_INVALID)
             {
                 Debug.Log("typeRange value is dangerous, should not be more than BlockType.BT_BLOCK_INVALID");
-                value = 7;
+                value = (int)BlockType.BT_BLOCK_INVALID;
             }
             _typeRange = value;
         }
@@ -69,7 +69,7 @@ public class Logic : MonoBehaviour {
     private     int _maxIndexInQueue = 0;
     private     int _newbieIndex = 0;
     private     NewbieGuide _newbieGuide;
-    private     BlockType[,] _blockTypeMatrix = new BlockType[9, 8];
+    private     BlockType[,] _blockTypeMatrix = new BlockType[_rowMax, _columnMax];
     private     int _specialBoxId;
     private     int _selectedBoxID = 0;
     private     List<int> _recoverBoard = new List<int>();
@@ -761,7 +761,7 @@ public class Logic : MonoBehaviour {
         int x = (int)pos.x;
         int y = (int)pos.y;
         BlockType type = GetTypeInMatrixWithPos(pos);
-        if((int)type > 80)
+        if(type > BlockType.BT_BLOCK_PROP)
         {
             return false;
         }
@@ -1032,7 +1032,7 @@ public class Logic : MonoBehaviour {
             }
         }
         Swap(_selectedBlock.pos, swapBlock.pos);
-        if((int)_selectedBlock.blockType > 0 && (int)_selectedBlock.blockType < 7)
+        if(_selectedBlock.blockType > BlockType.BT_EMPTY && _selectedBlock.blockType < BlockType.BT_BLOCK_INVALID)
         {
             PlayBlockAnimation(_selectedBlock, BlockAnimation.BA_CLOSE, true);
             PlayBlockAnimation(_selectedBlock, BlockAnimation.BA_NORMAL, true);
@@ -1337,7 +1337,7 @@ public class Logic : MonoBehaviour {
                 if(_newbieGuide.CheckGuideType(NewbieType.NT_ONESTEP))
                 {
                     BlockType type = _newbieGuide.GetNewBlockType(blockNum);
-                    if((int)type > 0 && (int)type < 7)
+                    if(type > BlockType.BT_EMPTY && type < BlockType.BT_BLOCK_INVALID)
                     {
                         newType = type;
                         blockNum ++;
@@ -1559,7 +1559,7 @@ public class Logic : MonoBehaviour {
         }
         float time = 0.0f;
         int index = 0;
-        for(int i = (int)horiPos.pos.x + 1; i <= 8; i ++)
+        for(int i = (int)horiPos.pos.x + 1; i <= _columnMax; i ++)
         {
             Vector2 tmpPos = new Vector2(i, horiPos.pos.y);
             Block tmpBlock = GetBlockWithPos(tmpPos);
@@ -1624,7 +1624,7 @@ public class Logic : MonoBehaviour {
         }
         float time = 0.0f;
         int index = 0;
-        for(int i = (int)verPos.pos.y + 1; i <= 9; i ++)
+        for(int i = (int)verPos.pos.y + 1; i <= _rowMax; i ++)
         {
             Vector2 tmpPos = new Vector2(verPos.pos.x, i);
             Block tmpBlock = GetBlockWithPos(tmpPos);
@@ -1995,9 +1995,9 @@ public class Logic : MonoBehaviour {
     private List<Vector2> GetAllBlocksPos()
     {
         List<Vector2> result = new List<Vector2>();
-        for(int i = 1; i <= 9; i++)
+        for(int i = 1; i <= _rowMax; i++)
         {
-            for(int j = 1; j <= 8; j++)
+            for(int j = 1; j <= _columnMax; j++)
             {
                 result.Add(new Vector2(j, i));
             }
@@ -2245,7 +2245,7 @@ public class Logic : MonoBehaviour {
 
     public bool IsPosInMatrix(int x, int y) 
     {
-        if(y < 1 || y > 9 || x < 1 || x > 8)
+        if(y < 1 || y > _rowMax || x < 1 || x > _columnMax)
             return false;
         return true;
     }
@@ -2288,9 +2288,9 @@ public class Logic : MonoBehaviour {
     public void PrintBlockTypeMatrix(string matrixInfo = "")
     {
         matrixInfo += "\n";
-        for(int i = 8; i >= 0; i--)
+        for(int i = _rowMax - 1; i >= 0; i--)
         {
-            for(int j = 0; j < 8; j++) {
+            for(int j = 0; j < _columnMax; j++) {
                 BlockType type = _blockTypeMatrix[i, j];
                 SpecialBlockType spType = SpecialBlockType.SBT_NORMAL;
                 Block block = GetBlockWithPos(j + 1, i + 1);
