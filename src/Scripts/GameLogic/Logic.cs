@@ -674,7 +674,7 @@ public class Logic : MonoBehaviour {
             }
             Sequence selectedBlockScaleSequence = DOTween.Sequence();
             selectedBlockScaleSequence.SetTarget(block.transform);
-            selectedBlockScaleSequence.Append(block.transform.DOScale(new Vector3(Logic._eliminateTimeCross, Logic._eliminateTimeCross, 1.0f), Logic._swapTime));
+            selectedBlockScaleSequence.Append(block.transform.DOScale(new Vector3(1.2f, 1.2f, 1.0f), Logic._swapTime));
             selectedBlockScaleSequence.Append(block.transform.DOScale(Vector3.one, 0.1f));
             selectedBlockScaleSequence.SetLoops(3);
             Block swapBlock = GetBlockWithPos(GetNeighborPos(block.pos, dir));
@@ -682,7 +682,7 @@ public class Logic : MonoBehaviour {
             {
                 Sequence swapBlockScaleSequence = DOTween.Sequence();
                 swapBlockScaleSequence.SetTarget(swapBlock.transform);
-                swapBlockScaleSequence.Append(swapBlock.transform.DOScale(new Vector3(Logic._eliminateTimeCross, Logic._eliminateTimeCross, 1.0f), Logic._swapTime));
+                swapBlockScaleSequence.Append(swapBlock.transform.DOScale(new Vector3(1.2f, 1.2f, 1.0f), Logic._swapTime));
                 swapBlockScaleSequence.Append(swapBlock.transform.DOScale(Vector3.one, 0.1f));
                 swapBlockScaleSequence.SetLoops(3);
             }
@@ -2501,7 +2501,7 @@ public class Logic : MonoBehaviour {
                     boxGameObject.transform.SetParent(trippleGame.transform);
                     boxGameObject.transform.localPosition = new Vector3(0.996f, 2.327f, -0.342f);
                     boxGameObject.transform.localScale = new Vector3(0f, 1.0f, 1.0f);
-                    boxGameObject.transform.rotation = new Quaternion(_eliminateTime, 0.0f, 0.0f, 0.90f);
+                    boxGameObject.transform.rotation = new Quaternion(0.3f, 0.0f, 0.0f, 0.90f);
                     boxGameObject.transform.name = _boxNameFMT + _boxQueue.Count.ToString();
 
                     _boxes.Add(_boxIndex, boxGameObject);
@@ -2510,7 +2510,7 @@ public class Logic : MonoBehaviour {
                     Sequence moveSequence = DOTween.Sequence();
                     moveSequence.AppendInterval(_boxQueue.Count / 2.0f);
                     moveSequence.Append(boxGameObject.transform.DOScaleX(1, 0));
-                    moveSequence.Append(boxGameObject.transform.DOLocalJump(new Vector3(toPos[_boxQueue.Count - 1], 2.327f, -0.342f), _eliminateTime, 1, 0.5f));
+                    moveSequence.Append(boxGameObject.transform.DOLocalJump(new Vector3(toPos[_boxQueue.Count - 1], 2.327f, -0.342f), 0.3f, 1, 0.5f));
                     moveSequence.Append(boxGameObject.transform.DOLocalJump(new Vector3(toPos[_boxQueue.Count - 1], 2.327f, -0.342f), 0.01f, 1, _swapTime));
                     _boxIndex ++;
                 }
@@ -2973,7 +2973,7 @@ public class Logic : MonoBehaviour {
     {
         this._myCamera.transform.localPosition = new Vector3(12f,-2.43f,2.9f);
         this._myCamera.transform.DOKill();
-        this._myCamera.transform.DOShakePosition(1, new Vector3(_swapTime, _swapTime, 0), 10, 90);
+        this._myCamera.transform.DOShakePosition(1, new Vector3(0.2f, 0.2f, 0), 10, 90);
     }
 
     private void PlayBoxAnimation(int id, BoxAnimation animation, bool isQueue = false)
