@@ -291,10 +291,10 @@ public class TripleGameUI : MonoBehaviour {
 			return;
 		}
 
-		string cash = richMan ["name"].ToString ();
+		string richManName = richMan ["name"].ToString ();
 		string iconName = Convert.ToString (richMan ["icon"]);
 
-		_cashKingName.GetComponent<Text>().text = cash;
+		_cashKingName.GetComponent<Text>().text = richManName;
 		_cashKingMoney.GetComponent<Text>().text = FormatMoney.convert (richMan ["gold"]);
 	}
 

@@ -19,13 +19,13 @@ public class AnimationContrller : MonoBehaviour {
 	//创建FBX特效
 	public void createFBXEffect(string fileInfo){
 
-		string[] persons = fileInfo.Split('|');
-		string scFileName = persons[0];
-		string[] point = persons[1].Split(',');
+		string[] infos = fileInfo.Split('|');
+		string scFileName = infos[0];
+		string[] point = infos[1].Split(',');
 		float point_x = float.Parse ( point[0], CultureInfo.InvariantCulture);
 		float point_y = float.Parse ( point[1], CultureInfo.InvariantCulture);
 		float point_z = float.Parse ( point[2], CultureInfo.InvariantCulture);
-		int unique_id =  int.Parse (  persons[2] );
+		int unique_id =  int.Parse (  infos[2] );
 
 		EffectObject eo = new EffectObject();
 		Debug.Log("scFileName = "+scFileName);

@@ -2416,8 +2416,8 @@ public class Logic : MonoBehaviour {
             _recoverBoard.Clear();
             for(int i = 1; i <= gameBoard.Length; i++)
             {
-                int program = Convert.ToInt32(gameBoard[i]);
-                _recoverBoard.Add(program);
+                int blockInfo = Convert.ToInt32(gameBoard[i]);
+                _recoverBoard.Add(blockInfo);
             }
             _resetPropsInQueueType = 1;
             CallLuaUtil.GetInstance().RequestGameProp();
@@ -2495,10 +2495,10 @@ public class Logic : MonoBehaviour {
                         CheckBox();
                     });
     
-                    GameObject trippleGame = GameObject.Find("HomeSpace/TripleGame(Clone)/BlockBoard");
+                    GameObject blockBoard = GameObject.Find("HomeSpace/TripleGame(Clone)/BlockBoard");
                     GameObject boxGameObject = Instantiate(Resources.Load("prefabs/triple_game/xiang-b")) as GameObject; 
                     boxGameObject.transform.GetComponent<Animation>().Play("stand");
-                    boxGameObject.transform.SetParent(trippleGame.transform);
+                    boxGameObject.transform.SetParent(blockBoard.transform);
                     boxGameObject.transform.localPosition = new Vector3(0.996f, 2.327f, -0.342f);
                     boxGameObject.transform.localScale = new Vector3(0f, 1.0f, 1.0f);
                     boxGameObject.transform.rotation = new Quaternion(0.3f, 0.0f, 0.0f, 0.90f);
@@ -2612,10 +2612,10 @@ public class Logic : MonoBehaviour {
             effectSequence.AppendCallback(()=>{
                 Destroy(effectGo);
                 blackBg.GetComponent<MeshRenderer>().material.DOFade(0, 0.4f);
-                object[] debugObj = _luaMgr.CallFunction("require", new object[]{"ui.playerInfoUi"}) ;
-                LuaTable debug = debugObj[0] as LuaTable;
-                LuaFunction debugFunc = debug["addGold"] as LuaFunction;
-                debugFunc.Call(value, false);
+                object[] playerInfoUiObj = _luaMgr.CallFunction("require", new object[]{"ui.playerInfoUi"}) ;
+                LuaTable playerInfoUi = playerInfoUiObj[0] as LuaTable;
+                LuaFunction addGoldFunc = playerInfoUi["addGold"] as LuaFunction;
+                addGoldFunc.Call(value, false);
                 _ui.RefreshGold();
                 _forbiddenInput = false;
                 CheckBox();
@@ -2669,10 +2669,10 @@ public class Logic : MonoBehaviour {
                 addShield.AppendInterval(1.5f);
                 addShield.Append(effectGo.transform.DOMove(enterDarkPos, 0.6f));
                 addShield.AppendCallback(()=>{
-                    object[] debugObj = _luaMgr.CallFunction("require", new object[]{"ui.playerInfoUi"}) ;
-                    LuaTable debug = debugObj[0] as LuaTable;
-                    LuaFunction debugFunc = debug["addShields"] as LuaFunction;
-                    debugFunc.Call(shieldAdd);
+                    object[] playerInfoUiObj = _luaMgr.CallFunction("require", new object[]{"ui.playerInfoUi"}) ;
+                    LuaTable playerInfoUi = playerInfoUiObj[0] as LuaTable;
+                    LuaFunction addShieldsFunc = playerInfoUi["addShields"] as LuaFunction;
+                    addShieldsFunc.Call(shieldAdd);
                     _ui.RefreshShield();
                     Destroy(effectGo);
                     _forbiddenInput = false;
@@ -2710,10 +2710,10 @@ public class Logic : MonoBehaviour {
                 lastSequence2.AppendInterval(1.3f);
                 lastSequence2.AppendCallback(()=>{
                     int staminAdd = Convert.ToInt32(value);
-                    object[] debugObj = _luaMgr.CallFunction("require", new object[]{"ui.playerInfoUi"}) ;
-                    LuaTable debug = debugObj[0] as LuaTable;
-                    LuaFunction debugFunc = debug["addStamina"] as LuaFunction;
-                    debugFunc.Call(staminAdd);
+                    object[] playerInfoUiObj = _luaMgr.CallFunction("require", new object[]{"ui.playerInfoUi"}) ;
+                    LuaTable playerInfoUi = playerInfoUiObj[0] as LuaTable;
+                    LuaFunction addStaminaFunc = playerInfoUi["addStamina"] as LuaFunction;
+                    addStaminaFunc.Call(staminAdd);
                     _curPower += staminAdd;
                     _ui.RefreshPower();
                     blackBg.GetComponent<MeshRenderer>().material.DOFade(0, 0.4f);
