@@ -48,8 +48,7 @@ public class  Plot : MonoBehaviour {
     public void createPrey() {
 
         if (null != _prey) {
-            GameObject go = _prey;
-            Destroy(go);
+            Destroy(_prey);
             _prey = null;
         }
 

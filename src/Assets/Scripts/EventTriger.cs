@@ -26,13 +26,11 @@ public class EventTriger : MonoBehaviour {
 		int num = 0;
 	 	bool ret =	int.TryParse(str,out num);
 		if(ret == true) {
-			int tagInt = int.Parse(str);
-			
-			if(tagInt ==0) {
+			if(num ==0) {
 				return;
 	 		}
 			
-			Action mActionType = (Action)tagInt;
+			Action mActionType = (Action)num;
 			
 			switch(mActionType) {
 			case Action.updateTripple:

@@ -571,7 +571,7 @@ public class Logic : MonoBehaviour {
     private Block CreateBlock(Vector2 pos, BlockType blockType, SpecialBlockType specialType = SpecialBlockType.SBT_NORMAL, float delayTimeToShow = 0)
     {
         GameObject go = CreateBlockPrefab(blockType, pos);
-        Block block = go.AddComponent<Block>() as Block;
+        Block block = go.AddComponent<Block>();
         int id = CalculateBlockID(pos);
         block.blockID = id;
         block.blockType = blockType;
@@ -879,7 +879,7 @@ public class Logic : MonoBehaviour {
 
                         if(_selectedBlock != null)
                         {
-                            _selectedBlock.GetComponent<Block>().StopSelectedEffect();
+                            _selectedBlock.StopSelectedEffect();
                             PlayBlockAnimation(_selectedBlock, BlockAnimation.BA_CLOSE);
                         }
 
@@ -1344,7 +1344,7 @@ public class Logic : MonoBehaviour {
                     }
                 }
             }
-            Block block = CreateBlock(createPos, newType).GetComponent<Block>();
+            Block block = CreateBlock(createPos, newType);
             int id = CalculateBlockID(block.pos.x, block.pos.y - dropCount);
             SetData(block, id);
             block.Drop(dropCount, (float)view * _dropInterval);
